@@ -68,3 +68,26 @@ public class GetCertificateBinding : System.Web.Services.Protocols.SoapHttpClien
         base.CancelAsync(userState);
     }
 }
+
+/// <remarks/>
+public delegate void GetCertificateCompletedEventHandler(object sender, GetCertificateCompletedEventArgs e);
+
+/// <remarks/>
+[System.Diagnostics.DebuggerStepThroughAttribute()]
+[System.ComponentModel.DesignerCategoryAttribute("code")]
+public class GetCertificateCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
+    private object[] results;
+
+    internal GetCertificateCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) :
+            base(exception, cancelled, userState) {
+        this.results = results;
+    }
+
+    /// <remarks/>
+    public string Result {
+        get {
+            this.RaiseExceptionIfNecessary();
+            return ((string)(this.results[0]));
+        }
+    }
+}

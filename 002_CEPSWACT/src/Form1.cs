@@ -797,12 +797,12 @@ namespace CEPSWACT
         }
 
         /// <summary>
-        /// A null e marks a call from codeBox1_TextChanged. 0x56 is the key code of V, so Ctrl+V in
+        /// A null e marks a call from codeBox1_TextChanged. KeyCode leaves out the modifiers, so Ctrl+V in
         /// any box always re-reads the clipboard. isProcessingPaste stops the Text assignments
         /// below from re-entering through TextChanged.
         /// </summary>
         private void codeBox1_KeyDown(object sender, KeyEventArgs e) {
-            if (e == null || (e.Control && e.KeyValue == 0x56)) {
+            if (e == null || (e.Control && e.KeyCode == Keys.V)) {
                 isProcessingPaste = true;
                 try {
                     String text = Clipboard.GetText().ToUpper();

@@ -1,0 +1,26 @@
+[RES]
+81149.C=Passwort oder Benutzername wurden falsch eingegeben.
+81150.C=Fehler!
+81154.C=Datenbankfehler
+81155.C=Gerät nicht bekannt
+81156.C=Gerät gehört anderem Benutzer
+81157.C=Konnte Zertifikat nicht laden
+81158.C=Konnte Gerät nicht hinzufügen
+81159.C=Konnte Gerät nicht aktualisieren
+81160.C=Konnte keine Lizenz hinzufügen
+81161.C=Keine gültige Lizenz
+81162.C=Formatfehler bei der Appkonfiguration
+81164.C=Unbekannte Gutscheinnummer
+81165.C=Konnte kein Update für den Gutschein durchführen.
+81166.C=Falsche Parameter für Gutscheinoperation übergeben.
+81182.C=Contoso Software Aktivierung
+81183.C=Prüfen und aktivieren
+81184.C=Abbrechen
+81185.C=Macaddresse fehlerhaft formatiert
+81186.C=Lizenz schon vergeben
+81187.C=Fehler bei Aktivierung
+81188.C=Maximale Anzahl an Aktivierungen erreicht
+81189.C=Datenbankfehler
+81190.C=Software kann nicht aktiviert werden
+81192.C=Lizenzcode eingeben:
+81193.C=Bitte warten, Aktivierung wird durchgeführt ...
