@@ -9,18 +9,11 @@
 #   PORT=8765        the stand-in's port
 set -euo pipefail
 cd "$(dirname "$0")"
-bash build.sh
-export MONO_IOMAP=all
-if [ -z "${DISPLAY:-}" ]; then
-    export DISPLAY=:98
-    Xvfb :98 -screen 0 1024x768x24 >/dev/null 2>&1 &
-    xvfb=$!
-    sleep 1
-fi
+source setup.sh
 port=${PORT:-8765}
 python3 stubs/licence_server.py "$port" &
 server=$!
-trap 'kill $server ${xvfb:-}' EXIT
+trap 'stop $server' EXIT
 url="http://127.0.0.1:$port/CEPService.php"
 extra=()
 if [ -n "${PROXY:-}" ]; then

@@ -59,7 +59,6 @@ public class ActivationTests : IClassFixture<LicenceServer>, IDisposable
     {
         File.WriteAllText(Path.Combine(work, "user.lic"), "apps:" + Code + ":hash\n");
         Start("Results.xml", "", "");
-        Window("^Contoso");
         string names = Xdotool("search --name . getwindowname %@");
         Assert.All(new[] { "ABCDE", "FGHIJ", "KLMNO", "PQRST", "UVWXY", "12345" }, part => Assert.Contains("\n" + part + "\n", names));
     }
@@ -71,12 +70,10 @@ public class ActivationTests : IClassFixture<LicenceServer>, IDisposable
         clipboard = LicenceServer.Run("sh", "-c \"exec xclip -quiet -selection clipboard clip.txt 2>/dev/null\"", work);
         Start("Results.xml", "", "");
         Click("^Lizenzbedingungen");
-        string main = Window("^Contoso");
-        Xdotool("windowfocus " + main);
-        Xdotool("mousemove --window " + main + " 40 438 click 1");
+        ClickFirstCodeBox();
         Xdotool("key ctrl+v Return");
         Window("^Fehler!$");
-        Assert.StartsWith("ActivateSoftware(code=" + Code + ",", server.Requests.Single());
+        Assert.StartsWith("ActivateSoftware(code=" + Code + ",", server.Await(1).Single());
     }
 
     [Fact]
@@ -99,13 +96,13 @@ public class ActivationTests : IClassFixture<LicenceServer>, IDisposable
         string device = File.ReadAllText("/etc/machine-id").Trim();
         string version = FileVersionInfo.GetVersionInfo(Path.Combine(ExeDir, "CEPSWACT.exe")).FileVersion;
         Assert.Equal(new[] { "ActivateSoftware(code=" + Code + ", deviceId=" + device + ", inf=" + inf + ", version=" + version + ")" },
-                     Activate("Results.xml", null));
+                     Activate("Results.xml", null, 1));
     }
 
     [Fact]
     public void ActivationFromAndroidIdsSendsTheirFirstTwoLines()
     {
-        Assert.StartsWith("ActivateSoftware(code=" + Code + ", deviceId=R58M12ABCDE:SM-G991B,", Activate("ids.txt", null).Single());
+        Assert.StartsWith("ActivateSoftware(code=" + Code + ", deviceId=R58M12ABCDE:SM-G991B,", Activate("ids.txt", null, 1).Single());
     }
 
     [Fact]
@@ -113,7 +110,7 @@ public class ActivationTests : IClassFixture<LicenceServer>, IDisposable
     {
         // .NET never sends loopback addresses through a proxy: this name is reached through it alone.
         SetServiceUrl("http://licence-server.invalid/CEPService.php");
-        string[] requests = Activate("Results.xml", "127.0.0.1;" + server.Port + ";alice;secret");
+        string[] requests = Activate("Results.xml", "127.0.0.1;" + server.Port + ";alice;secret", 2);
         Assert.Equal("via proxy as alice", requests[0]);
         Assert.StartsWith("ActivateSoftware(code=" + Code, requests[1]);
     }
@@ -129,19 +126,17 @@ public class ActivationTests : IClassFixture<LicenceServer>, IDisposable
 
     /// <summary>
     /// Ticks the terms, tries to type into the locked code boxes, activates, and waits for the
-    /// error dialog of the stand-in's refusal.
+    /// error dialog of the stand-in's refusal; returns the stand-in's requests, once there are count.
     /// </summary>
-    string[] Activate(string results, string proxy)
+    string[] Activate(string results, string proxy, int count)
     {
         Start(results, "", "abcde-fghij-klmno-pqrst-uvwxy-12345", proxy);
         Click("^Lizenzbedingungen");
-        string main = Window("^Contoso");
-        Xdotool("windowfocus " + main);
-        Xdotool("mousemove --window " + main + " 40 438 click 1");
+        ClickFirstCodeBox();
         Xdotool("key BackSpace");
         Click("und aktivieren$");
         Window("^Fehler!$");
-        return server.Requests;
+        return server.Await(count);
     }
 
     void Start(string results, string resources, string code, string proxy = null)
@@ -152,6 +147,13 @@ public class ActivationTests : IClassFixture<LicenceServer>, IDisposable
         app = LicenceServer.Run("mono", "CEPSWACT.exe " + string.Join(" ", args.Select(a => "\"" + a + "\"")), ExeDir);
         Window("^(Abbrechen|Cancel)$");
         Thread.Sleep(500);
+    }
+
+    static void ClickFirstCodeBox()
+    {
+        string main = Window("^Contoso");
+        Xdotool("windowfocus " + main);
+        Xdotool("mousemove --window " + main + " 40 438 click 1");
     }
 
     int ExitCode()

@@ -135,6 +135,6 @@ public class LibraryTests : IClassFixture<LicenceServer>, IDisposable
         Assert.True(done.WaitOne(30000));
         Assert.Equal("-13", result);
         Assert.Equal("-13", binding.EndGetCertificate(binding.BeginGetCertificate(1, null, null)));
-        Assert.Equal(new[] { "GetCertificate(type=1)", "GetCertificate(type=1)" }, server.Requests);
+        Assert.Equal(new[] { "GetCertificate(type=1)", "GetCertificate(type=1)" }, server.Await(2));
     }
 }

@@ -22,14 +22,21 @@ public sealed class LicenceServer : IDisposable
         server = Run("python3", "\"" + Path.Combine(Root, "stubs", "licence_server.py") + "\" 0");
         server.OutputDataReceived += (s, e) => { if (e.Data != null) lock (lines) lines.Add(e.Data); };
         server.BeginOutputReadLine();
-        for (int i = 0; i < 100 && Requests.Length == 0; i++) Thread.Sleep(100);
-        Port = int.Parse(Requests[0].Substring(Requests[0].LastIndexOf(':') + 1));
+        string listening = Await(1)[0];
+        Port = int.Parse(listening.Substring(listening.LastIndexOf(':') + 1));
         Clear();
     }
 
     public string Url { get { return "http://127.0.0.1:" + Port + "/CEPService.php"; } }
 
     public string[] Requests { get { lock (lines) return lines.ToArray(); } }
+
+    /// <summary>The requests printed, once there are at least count of them.</summary>
+    public string[] Await(int count)
+    {
+        for (int i = 0; i < 100 && Requests.Length < count; i++) Thread.Sleep(100);
+        return Requests;
+    }
 
     public void Clear() { lock (lines) lines.Clear(); }
 
