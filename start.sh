@@ -24,11 +24,12 @@ fi
 bin=002_CEPSWACT/bin/Debug/net48
 sed -i -E "s#<appSettings */>|<appSettings>.*</appSettings>#<appSettings><add key=\"CEPServiceUrl\" value=\"$url\" /></appSettings>#" $bin/CEPSWACT.exe.config
 mkdir -p out
-first=$PWD/stubs/example/Results.xml
-[ -n "${IDS:-}" ] && first=$PWD/stubs/example/ids.txt
+root=$PWD
+first=$root/stubs/example/Results.xml
+[ -n "${IDS:-}" ] && first=$root/stubs/example/ids.txt
 set +e
-(cd $bin && mono CEPSWACT.exe "$first" "$PWD/../../../../out/user.lic" "$PWD/../../../../out/certificate.txt" \
-    "$PWD/../../../../stubs/example/License.rtf" "${RESOURCES:-}" "${CODE:-}" "${extra[@]}")
+(cd $bin && mono CEPSWACT.exe "$first" "$root/out/user.lic" "$root/out/certificate.txt" \
+    "$root/stubs/example/License.rtf" "${RESOURCES:-}" "${CODE:-}" "${extra[@]}")
 code=$?
 echo "user.lif: $(cat $bin/user.lif)"
 echo "exit code: $((code > 127 ? code - 256 : code))"
