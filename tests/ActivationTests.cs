@@ -36,11 +36,16 @@ public class ActivationTests : IClassFixture<LicenceServer>, IDisposable
     }
 
     [Fact]
-    public void FewerThanSixArgumentsWriteMinusThree()
+    public void FewerThanSixArgumentsWriteMinusThreeAndAMissingLibraryMinusTwo()
     {
         app = LicenceServer.Run("mono", "CEPSWACT.exe one two three four five", ExeDir);
         Assert.Equal(-3, ExitCode());
         Assert.Equal("-3", File.ReadAllText(Path.Combine(ExeDir, "user.lif")).Trim());
+        foreach (string file in Directory.GetFiles(ExeDir))
+            if (Path.GetFileName(file) != "VRLicense.dll") File.Copy(file, Path.Combine(work, Path.GetFileName(file)));
+        app = LicenceServer.Run("mono", "CEPSWACT.exe one two three four five six", work);
+        Assert.Equal(-2, ExitCode());
+        Assert.Equal("-2", File.ReadAllText(Path.Combine(work, "user.lif")).Trim());
     }
 
     [Fact]
@@ -115,10 +120,12 @@ public class ActivationTests : IClassFixture<LicenceServer>, IDisposable
         Assert.StartsWith("ActivateSoftware(code=" + Code, requests[1]);
     }
 
-    [Fact]
-    public void AbortWritesMinusOne()
+    [Theory]
+    [InlineData(null)]
+    [InlineData("127.0.0.1;x;alice;secret")] // a port that is not a number leaves the proxy unused
+    public void AbortWritesMinusOne(string proxy)
     {
-        Start("Results.xml", "", Code);
+        Start("Results.xml", "", Code, proxy);
         Click("^Abbrechen$");
         Assert.Equal(-1, ExitCode());
         Assert.Equal("-1", File.ReadAllText(Path.Combine(ExeDir, "user.lif")).Trim());

@@ -119,7 +119,9 @@ public class LibraryTests : IClassFixture<LicenceServer>, IDisposable
         Assert.Equal(@"C:\App\", JALTENORRes.DirectoryUp(@"C:\App\Bin\"));
         Assert.Equal(@"C:\App\", JALTENORRes.DirectoryUp(@"C:\App\Bin"));
         File.WriteAllBytes(Path.Combine(work, "Results.xml"), new byte[] { 0x0A, 0xFF });
-        Assert.Equal("0AFF", JALTENORRes.GetInf(Path.Combine(work, "Results.xml")));
+        // Read access alone is asked for: a file that refuses writers, here one held open by a reader, is read.
+        using (new FileStream(Path.Combine(work, "Results.xml"), FileMode.Open, FileAccess.Read, FileShare.Read))
+            Assert.Equal("0AFF", JALTENORRes.GetInf(Path.Combine(work, "Results.xml")));
         File.WriteAllBytes(Path.Combine(work, "empty.xml"), new byte[0]);
         Assert.Equal("", JALTENORRes.GetInf(Path.Combine(work, "empty.xml")));
     }

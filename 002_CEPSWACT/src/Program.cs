@@ -183,8 +183,8 @@ namespace CEPSWACT
                             string[] proxySettings = args[6].Split(';');
                             if (proxySettings.Length >= 4)
                             {
-                                // The second field must be a whole number, because int.Parse
-                                // throws on anything else, including an empty field.
+                                // The second field must be a whole number; anything else,
+                                // including an empty field, leaves IsUsingProxy as it was.
                                 VRLicense.LicenseService.SetProxySettings(proxySettings[0], int.Parse(proxySettings[1]), proxySettings[2], proxySettings[3]);
                                 VRLicense.LicenseService.IsUsingProxy = true;
                             }
@@ -194,6 +194,10 @@ namespace CEPSWACT
                             VRLicense.LicenseService.IsUsingProxy = false;
                         }
                         
+                    }
+                    catch (Exception e) when (e is FormatException || e is OverflowException)
+                    {
+                        ProcessException(e);
                     }
                     finally
                     {
@@ -250,6 +254,7 @@ namespace CEPSWACT
 
                 RESULT = ResultCodes.DLLLoadError;
                 writeResultCode(RESULT);
+                successCode = (int)RESULT;
             }
             return successCode;
         }

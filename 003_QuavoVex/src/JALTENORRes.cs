@@ -224,7 +224,8 @@ namespace QuavoVex
         /// <summary>
         /// Strips the last path segment and returns the parent with a trailing backslash. Scanning
         /// starts at Length - 2 so a trailing backslash is skipped, e.g. "C:\App\Bin\" and
-        /// "C:\App\Bin" both give "C:\App\".
+        /// "C:\App\Bin" both give "C:\App\". A root like "C:\", or a path with no backslash
+        /// before its last character, is kept and only given the trailing backslash.
         /// </summary>
         public static string DirectoryUp(string dir)
         {
@@ -236,12 +237,10 @@ namespace QuavoVex
                     if (dir[i] == '\\')
                         break;
                 }
-                // If no backslash is found, i ends at -1 and Substring throws; an empty string
-                // also throws here.
-                dir = dir.Substring(0, i);
+                // If no backslash is found, i ends at -1 and the whole path is kept.
+                dir = dir.Substring(0, i >= 0 ? i : dir.Length);
             }
-            // A null dir throws here, and so does a root like "C:\" which becomes "C:" then
-            // "C:\"... only if a separator exists before it.
+            // A null or empty dir throws here.
             if (dir[dir.Length - 1] != '\\')
             {
                 dir = dir + '\\';
@@ -344,7 +343,7 @@ namespace QuavoVex
             {
                 // Opening errors propagate to the caller; the finally only closes a reader that
                 // was created.
-                br = new System.IO.BinaryReader(new System.IO.FileStream(path,System.IO.FileMode.Open));
+                br = new System.IO.BinaryReader(new System.IO.FileStream(path,System.IO.FileMode.Open, System.IO.FileAccess.Read));
                 byte[] by = new byte[br.BaseStream.Length];
                 // A single Read may return fewer bytes than requested; the return value is
                 // ignored.
