@@ -10,7 +10,7 @@ if [ -n "$missing" ]; then
     DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $missing >/dev/null
 fi
 dotnet build tests/Tests.csproj -nologo -v q
-for dir in 002_CEPSWACT/bin/Debug/net48 tests/bin/Debug/net48; do
+for dir in CEPSWACT/bin/Debug/net48 tests/bin/Debug/net48; do
     gcc -shared -fPIC -O2 -o "$dir/libkernel32.so" stubs/kernel32.c
     gcc -shared -fPIC -O2 -o "$dir/libhdsm.so" stubs/hdsm.c
 done

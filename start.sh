@@ -21,7 +21,7 @@ if [ -n "${PROXY:-}" ]; then
     url="http://licence-server.invalid/CEPService.php"
     extra=("127.0.0.1;$port;alice;secret")
 fi
-bin=002_CEPSWACT/bin/Debug/net48
+bin=CEPSWACT/bin/Debug/net48
 sed -i -E "s#<appSettings */>|<appSettings>.*</appSettings>#<appSettings><add key=\"CEPServiceUrl\" value=\"$url\" /></appSettings>#" $bin/CEPSWACT.exe.config
 mkdir -p out
 root=$PWD

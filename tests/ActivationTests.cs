@@ -13,7 +13,7 @@ using Xunit;
 /// </summary>
 public class ActivationTests : IClassFixture<LicenceServer>, IDisposable
 {
-    static readonly string ExeDir = Path.Combine(LicenceServer.Root, "002_CEPSWACT", "bin", "Debug", "net48");
+    static readonly string ExeDir = Path.Combine(LicenceServer.Root, "CEPSWACT", "bin", "Debug", "net48");
     static readonly string Example = Path.Combine(LicenceServer.Root, "stubs", "example");
     const string Code = "ABCDEFGHIJKLMNOPQRSTUVWXY12345";
     readonly LicenceServer server;

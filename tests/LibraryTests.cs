@@ -109,7 +109,7 @@ public class LibraryTests : IClassFixture<LicenceServer>, IDisposable
         JALTENORRes.SetRessourcePath(Path.Combine(LicenceServer.Root, "stubs", "example", "Default_EN.INL"));
         Assert.Equal("Contoso Software Activation", JALTENORRes.ReadFromIni(81182));
         // With no resource file named, RES\Default_DE.INL beside the program is found.
-        JALTENORRes.SetRessourcePathL(Path.Combine(LicenceServer.Root, "002_CEPSWACT", "bin", "Debug", "net48", "CEPSWACT.exe"));
+        JALTENORRes.SetRessourcePathL(Path.Combine(LicenceServer.Root, "CEPSWACT", "bin", "Debug", "net48", "CEPSWACT.exe"));
         Assert.Equal("Contoso Software Aktivierung", JALTENORRes.ReadFromIni(81182));
     }
 
