@@ -309,22 +309,22 @@ namespace CEPSWACT
             // Five characters fill a box; focus moves to the next one, and from the last to the OK
             // button.
             if (box.Text.Length == 5) {
-                if (((Object)box) == codeBox1) {
+                if (box == codeBox1) {
                     codeBox2.Focus();
                 }
-                if (((Object)box) == codeBox2) {
+                if (box == codeBox2) {
                     codeBox3.Focus();
                 }
-                if (((Object)box) == codeBox3) {
+                if (box == codeBox3) {
                     codeBox4.Focus();
                 }
-                if (((Object)box) == codeBox4) {
+                if (box == codeBox4) {
                     codeBox5.Focus();
                 }
-                if (((Object)box) == codeBox5) {
+                if (box == codeBox5) {
                     codeBox6.Focus();
                 }
-                if (((Object)box) == codeBox6) {
+                if (box == codeBox6) {
                     buttonOK.Focus();
                 }
             }

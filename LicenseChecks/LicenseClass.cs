@@ -149,7 +149,7 @@ namespace LicenseChecks
 		}
 		
 		private static int GetHexVal(char hex, bool uppercase) {
-			int val = (int)hex;
+			int val = hex;
 			if (uppercase) {
 				// Upper case: 'A' is 65, and 65 - 55 = 10; lower case: 'a' is 97, and 97 - 87 =
 				// 10. Digits below 58 subtract 48 ('0').
