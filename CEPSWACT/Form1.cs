@@ -412,7 +412,6 @@ namespace CEPSWACT
         }
 
         private String readIDFromDll(char drive, short type) {
-            string tmp;
             byte[] id = new byte[MAXIDLEN];
 
             getHardDriveId(id, drive, type);
@@ -425,9 +424,7 @@ namespace CEPSWACT
                     break;
                 }
             }
-            tmp = Encoding.Default.GetString(id, 0, i);
-
-            return tmp;
+            return Encoding.Default.GetString(id, 0, i);
         }
 
         private String GetHDDId(char drive) {

@@ -63,7 +63,6 @@ namespace LicenseChecks
 			    	
 			    	foreach (ManagementObject oDrive in oDrivers) {
 			    	    if (oDrive["Name"] != null) {
-			    	    	oDrive["Name"].ToString();
 			    	        // Compares only the first character of the name, so the letter case
 			    	        // must match what WMI reports.
 			    	        if(oDrive["Name"].ToString()[0] == driveletter) {
@@ -101,8 +100,7 @@ namespace LicenseChecks
 		}
 		
 		public static string GetHardriveId(char drive) {
-			string serial = GetIdByDrive(drive);
-			return serial;
+			return GetIdByDrive(drive);
 		}
 	}
 }
