@@ -622,9 +622,9 @@ namespace CEPSWACT
 
                 int resultCode = VRLicense.LicenseService.ActivateSoftware(licenseCode, Device_ID, QuavoVex.JALTENORRes.GetInf(Program.PATH), ourVersion);
                 if (isAndroid) {
-                    // In the Android branch, a result of -25 from ActivateSoftware continues like
-                    // 0.
-                    if (resultCode == 0 || resultCode == -25) {
+                    // In the Android branch, ActivationLimitReached from ActivateSoftware continues
+                    // like 0.
+                    if (resultCode == 0 || resultCode == QuavoVex.WSErrors.ActivationLimitReached) {
                         string msg = "";
                         resultCode = VRLicense.LicenseService.GetSoftware(licenseCode, Device_ID, ref msg);
                         if (resultCode != 0) {

@@ -34,7 +34,7 @@ namespace QuavoVex
                 case 81149:
                     res = "Passwort oder Benutzername wurden falsch eingegeben.";
                     break;
-                case 81150:
+                case ERROR_WINDOW_CAPTION:
                     res = "Fehler!";
                     break;
                 case 81154:
