@@ -465,16 +465,16 @@ namespace CEPSWACT
 
             StreamReader reader = null;
 
-            string linei = "";
+            string ids = "";
 
             try {
                 reader = new StreamReader(new FileStream(Program.PATH, FileMode.Open));
 
                 // The first two lines are joined with ':'. A missing line reads as null and adds
                 // nothing, so a one-line file gives "line1:".
-                linei = reader.ReadLine();
+                ids = reader.ReadLine();
 
-                linei = linei + ":" + reader.ReadLine();
+                ids = ids + ":" + reader.ReadLine();
 
             }
             finally {
@@ -483,7 +483,7 @@ namespace CEPSWACT
                 }
             }
 
-            return linei;
+            return ids;
         }
 
         private String GetID(char drive) {

@@ -44,36 +44,36 @@ namespace LicenseChecks
 		    // throws.
 		    string serial = "";
 		    try {
-			ManagementObjectSearcher oDiskObjectBins = new ManagementObjectSearcher("select * from Win32_DiskDrive");
-			ManagementObjectCollection oDisks = oDiskObjectBins.Get();
+			ManagementObjectSearcher oDiskSearcher = new ManagementObjectSearcher("select * from Win32_DiskDrive");
+			ManagementObjectCollection oDisks = oDiskSearcher.Get();
 			
 			foreach (ManagementObject oDisk in oDisks) {
-			    ManagementObjectSearcher oPartitionObjectBins = new ManagementObjectSearcher("ASSOCIATORS OF {Win32_DiskDrive.DeviceID='" +
+			    ManagementObjectSearcher oPartitionSearcher = new ManagementObjectSearcher("ASSOCIATORS OF {Win32_DiskDrive.DeviceID='" +
 			    										oDisk["DeviceID"] +
 			    										"'} WHERE AssocClass = Win32_DiskDriveToDiskPartition"
 			    	);
-			    ManagementObjectCollection oPartitions = oPartitionObjectBins.Get();
+			    ManagementObjectCollection oPartitions = oPartitionSearcher.Get();
 			    
 			    foreach (ManagementObject oPartition in oPartitions)  {
-			    	ManagementObjectSearcher oDriveObjectBins = new ManagementObjectSearcher("ASSOCIATORS OF {Win32_DiskPartition.DeviceID='" + 
+			    	ManagementObjectSearcher oDriveSearcher = new ManagementObjectSearcher("ASSOCIATORS OF {Win32_DiskPartition.DeviceID='" + 
 			    								 oPartition["DeviceID"] +
 			    								 "'} WHERE AssocClass = Win32_LogicalDiskToPartition"
 			    		);
-			    	ManagementObjectCollection oDrivers = oDriveObjectBins.Get();
+			    	ManagementObjectCollection oDrives = oDriveSearcher.Get();
 			    	
-			    	foreach (ManagementObject oDrive in oDrivers) {
+			    	foreach (ManagementObject oDrive in oDrives) {
 			    	    if (oDrive["Name"] != null) {
 			    	        // Compares only the first character of the name, so the letter case
 			    	        // must match what WMI reports.
 			    	        if(oDrive["Name"].ToString()[0] == driveletter) {
 			    	            // Win32_PhysicalMedia is keyed by the same DeviceID string as
 			    	            // Win32_DiskDrive, which links the disk to its serial.
-			    	            ManagementObject serialBIOS = new ManagementObject("Win32_PhysicalMedia.Tag='" + oDisk["DeviceID"] + "'");
-			    	            if (serialBIOS["SerialNumber"] != null)	{
-			    	            	serial = serialBIOS["SerialNumber"].ToString();
+			    	            ManagementObject oMedia = new ManagementObject("Win32_PhysicalMedia.Tag='" + oDisk["DeviceID"] + "'");
+			    	            if (oMedia["SerialNumber"] != null)	{
+			    	            	serial = oMedia["SerialNumber"].ToString();
 			    	            }
 			    	            	
-		    	        		serialBIOS.Dispose();
+		    	        		oMedia.Dispose();
 			    	            // Leaves only the logical-drive loop; the outer loops keep
 			    	            // running, so a later match on another disk overwrites the serial.
 			    	            break;
@@ -81,16 +81,16 @@ namespace LicenseChecks
 			    	    }
 			    	}// driveObject
 			    	
-			    	oDrivers.Dispose();
-			    	oDriveObjectBins.Dispose();
+			    	oDrives.Dispose();
+			    	oDriveSearcher.Dispose();
 			    }// partition
 			    
 			    oPartitions.Dispose();
-			    oPartitionObjectBins.Dispose();
+			    oPartitionSearcher.Dispose();
 			}// disk
 			
 			oDisks.Dispose();
-			oDiskObjectBins.Dispose();
+			oDiskSearcher.Dispose();
 		    }
 		    catch(Exception ) {
 		    	serial = "";
